@@ -23,7 +23,7 @@ namespace BRIVABEX.Installer.Setup.Logging
             AddField(messageJson, "message", message);
 
             var fieldsJson = BuildFields(cmLogEvent);
-            // Added after BuildFields, so a custom field named "session" makes this Add throw.
+            // Added after BuildFields, so the event's session replaces a custom field of that name.
             if (cmLogEvent != null) AddField(fieldsJson, "session", cmLogEvent.SessionId);
 
             if (logEventInfo.Exception != null)
@@ -52,10 +52,9 @@ namespace BRIVABEX.Installer.Setup.Logging
             JArray output = null;
             foreach (var f in fields)
             {
-                // The "output" field is pulled out of the inline key=value list and printed one
-                // element per line below the header; if it is not an array it is silently left
-                // out.
-                if (f.Key == "output")
+                // An "output" array is pulled out of the inline key=value list and printed one
+                // element per line below the header; any other "output" stays inline.
+                if (f.Key == "output" && f.Value is JArray)
                 {
                     output = f.Value as JArray;
                 }
@@ -106,9 +105,9 @@ namespace BRIVABEX.Installer.Setup.Logging
 
         private static void AddField(JObject fields, string name, object value)
         {
-            // A null value is stored as a JSON null, so the key is always present; Add throws if
-            // the name already exists.
-            fields.Add(name, value == null ? null : JToken.FromObject(value));
+            // A null value is stored as a JSON null, so the key is always present; a later value
+            // replaces the one already under that name.
+            fields[name] = value == null ? null : JToken.FromObject(value);
         }
     }
 }

@@ -72,5 +72,21 @@ namespace BRIVABEX.Installer.Setup.Logging.Tests
 
             Assert.Equal("System.Int32[]", (string) new Converter().GetJson(ev, "installer")["fields"]["weird_argument"]);
         }
+
+        [Fact]
+        public void EventSessionReplacesCustomSessionField()
+        {
+            var ev = new CmLogEventInfo { Level = LogLevel.Info, SessionId = "s1", Fields = new { session = "mine" } };
+
+            Assert.Equal("s1", (string) new Converter().GetJson(ev, "installer")["fields"]["session"]);
+        }
+
+        [Fact]
+        public void OutputThatIsNoArrayStaysInline()
+        {
+            var ev = new CmLogEventInfo { Level = LogLevel.Info, Fields = new { output = "single line" } };
+
+            Assert.EndsWith("> : output=\"single line\"" + NL, new Converter().GetString(ev));
+        }
     }
 }
