@@ -13,17 +13,20 @@ namespace BRIVABEX.Installer.Setup.Logging
             // between messages is not kept.
             ThreadPool.QueueUserWorkItem(s =>
             {
-                var httpRequest = (HttpWebRequest) WebRequest.Create(url);
-                var body = Encoding.UTF8.GetBytes(message);
-
-                httpRequest.Method = "POST";
-                httpRequest.ContentType = "application/json";
-                // Set from the UTF-8 byte count, not message.Length, because non-ASCII characters
-                // take more than one byte.
-                httpRequest.ContentLength = body.Length;
-
+                HttpWebRequest httpRequest = null;
                 try
                 {
+                    // Created inside the try, so a malformed or non-HTTP URL is reported like any
+                    // other failed delivery instead of ending the process from the pool thread.
+                    httpRequest = (HttpWebRequest) WebRequest.Create(url);
+                    var body = Encoding.UTF8.GetBytes(message);
+
+                    httpRequest.Method = "POST";
+                    httpRequest.ContentType = "application/json";
+                    // Set from the UTF-8 byte count, not message.Length, because non-ASCII characters
+                    // take more than one byte.
+                    httpRequest.ContentLength = body.Length;
+
                     using (var stream = httpRequest.GetRequestStream())
                     {
                         stream.Write(body, 0, body.Length);
@@ -39,7 +42,7 @@ namespace BRIVABEX.Installer.Setup.Logging
                 }
                 finally
                 {
-                    httpRequest.Abort();
+                    httpRequest?.Abort();
                     httpRequest = null;
                 }
             });

@@ -45,7 +45,7 @@ namespace BRIVABEX.Installer.Setup.Logging.Tests
         }
 
         [Fact]
-        public void SendPrintsLineWhenNothingListens()
+        public void SendPrintsLineWhenDeliveryFails()
         {
             const string line = "Exception while attempting to send logs to server:";
             var saved = Console.Out;
@@ -55,6 +55,11 @@ namespace BRIVABEX.Installer.Setup.Logging.Tests
             {
                 new HttpTransport().Send(FreeLoopbackUrl(), "{}");
 
+                Assert.True(SpinWait.SpinUntil(() => output.ToString().Contains(line), TimeSpan.FromSeconds(10)));
+
+                // A malformed URL is reported the same way, not left to end the process.
+                output.GetStringBuilder().Clear();
+                new HttpTransport().Send("not a url", "{}");
                 Assert.True(SpinWait.SpinUntil(() => output.ToString().Contains(line), TimeSpan.FromSeconds(10)));
             }
             finally
