@@ -95,11 +95,10 @@ namespace BRIVABEX.Installer.Setup.Logging
             }
             catch (ArgumentException)
             {
-                var weirdFields = new JObject
+                return new JObject
                 {
                     {"weird_argument", eventInfo.Fields.ToString()}
                 };
-                return weirdFields;
             }
         }
 
