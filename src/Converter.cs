@@ -70,7 +70,7 @@ namespace BRIVABEX.Installer.Setup.Logging
                     // Blank output lines are skipped so the block holds only lines with content.
                     if(!String.IsNullOrEmpty(s))
                     {
-                        formatted.AppendLine(line.ToString());
+                        formatted.AppendLine(s);
                     }
                 }
             }
